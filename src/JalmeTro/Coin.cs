@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace JalmeTro
+    {
+    public class Coin : MonoBehaviour
+    {
+        /// <summary>
+        /// Each call looks up the GameSession and adds exactly one coin.
+        /// </summary>
+        public void Collect()
+        {
+            var session = FindObjectOfType<GameSession>();
+            session.coins++;
+        }
+    }
+}
