@@ -1,0 +1,13 @@
+namespace JalmeTro
+{
+    public enum CharacterAnimation
+    {
+        Standing,
+        Walking,
+        ChargingJump,
+        Jumping,
+        LyingOnFloor,
+        Drilling,
+        Hovering
+    }
+}

@@ -1,0 +1,9 @@
+namespace JalmeTro.Util.Fsm
+{
+	public enum TransitionType
+	{
+		EnterThenExit,
+		EnterParallelThenExitParallel,
+		EnterThenExitParallel
+	}
+}

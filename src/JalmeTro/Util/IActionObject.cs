@@ -1,0 +1,7 @@
+namespace JalmeTro.Util
+{
+    public interface IActionObject
+    {
+        void RemoveActionsWithTarget(object obj);
+    }
+}
