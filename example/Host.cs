@@ -110,8 +110,9 @@ namespace JalmeTro.Example
             if (character)
             {
                 var hash = character.animator.GetCurrentAnimatorStateInfo(0).shortNameHash;
-                parts.Add($"player {character.transform.position} " + (character.Controller.enabled
-                    ? (character.Grounded ? "grounded " : "airborne ") + States.FirstOrDefault(s => Animator.StringToHash(s) == hash)
+                var controller = character.GetComponent<CharacterController>();
+                parts.Add($"player {character.transform.position} " + (controller.enabled
+                    ? (controller.isGrounded ? "grounded " : "airborne ") + States.FirstOrDefault(s => Animator.StringToHash(s) == hash)
                     : "ragdoll"));
             }
             var gameplay = Object.FindObjectOfType<GameplayView>();
@@ -193,7 +194,7 @@ namespace JalmeTro.Example
             Box("Pit", new Vector3(0, -6.5f, 42), new Vector3(30, 1, 4));
             Box("GroundAfterPit", new Vector3(0, -0.5f, 62), new Vector3(30, 1, 36));
             Box("KillFloor", new Vector3(0, -30.5f, 40), new Vector3(300, 1, 300)).gameObject.AddComponent<RestartLevelOnCollision>();
-            Box("Wall", new Vector3(5.5f, 3, 20), new Vector3(1, 6, 10));
+            Box("Wall", new Vector3(5.5f, 3, 22.5f), new Vector3(1, 6, 15));
             Box("DrillableWall", new Vector3(-5.5f, 3, 27), new Vector3(1, 6, 6)).gameObject.layer = LayerMask.NameToLayer("Drillable");
 
             var freeLook = Make("FreeLook", Vector3.zero);
