@@ -66,6 +66,7 @@ public abstract class Ability : ScriptableObject
 
     protected void DestroyInstantiatedPieces()
     {
+        if (_pieceInstances == null) return;
         foreach (var piece in _pieceInstances)
         {
             Destroy(piece);

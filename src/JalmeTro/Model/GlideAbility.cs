@@ -29,8 +29,8 @@ namespace JalmeTro.Model
 		public override void Deactivate(Character character)
 		{
 			Destroy(_loopAudioSource);
-			_loopAudioSource = null;
 			base.Deactivate(character);
+			_loopAudioSource = null;
 		}
 
 		public override void Reset()
