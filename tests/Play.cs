@@ -13,10 +13,10 @@ namespace JalmeTro.Tests
     {
         public static Character Player => Object.FindObjectOfType<Character>();
 
-        /// <summary>From scene 0 through the splash into the level, then waits the given seconds.</summary>
-        public static void ToLevel(float wait = 0.5f)
+        /// <summary>From the start (or, on a replay, from scene 0 loaded) through the splash into the level, then waits.</summary>
+        public static void ToLevel(float wait = 0.5f, bool replay = false)
         {
-            Host.Start();
+            if (!replay) Host.Start();
             foreach (var line in new[] { "- 2.1", "Space 0.1", "- 2.1", "Space 0.02" })
             {
                 Host.Hold(line);
