@@ -17,22 +17,7 @@ namespace JalmeTro.Tests
         }
 
         [Fact]
-        public void HandlersGetWhatIsSentForTheirTypeOnly()
-        {
-            var messenger = new Messenger();
-            var owner = new Owner();
-            messenger.AddMessageHandler<string>(owner.OnText);
-            messenger.AddMessageHandler<int>(owner.OnNumber);
-
-            messenger.SendMessage("hello");
-            messenger.SendMessage(3);
-            messenger.SendMessage(2.5);
-
-            Assert.Equal(new[] { "hello", "#3" }, owner.Got);
-        }
-
-        [Fact]
-        public void HandlersAreRemovedByHandlerAndByOwner()
+        public void HandlersGetWhatIsSentForTheirTypeAndAreRemovedByHandlerAndByOwner()
         {
             var messenger = new Messenger();
             var owner = new Owner();
@@ -41,14 +26,17 @@ namespace JalmeTro.Tests
             messenger.AddMessageHandler<int>(owner.OnNumber);
             messenger.AddMessageHandler<string>(other.Add);
 
-            messenger.RemoveMessageHandler<string>(other.Add);
             messenger.SendMessage("one");
-            messenger.RemoveMessageHandlers(owner);
+            messenger.SendMessage(2.5);
+            messenger.RemoveMessageHandler<string>(other.Add);
+            messenger.SendMessage(3);
             messenger.SendMessage("two");
-            messenger.SendMessage(2);
+            messenger.RemoveMessageHandlers(owner);
+            messenger.SendMessage("three");
+            messenger.SendMessage(4);
 
-            Assert.Equal(new[] { "one" }, owner.Got);
-            Assert.Empty(other);
+            Assert.Equal(new[] { "one", "#3", "two" }, owner.Got);
+            Assert.Equal(new[] { "one" }, other);
         }
     }
 
