@@ -20,7 +20,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public float pitch { get; set; } = 1f;
-        public float volume { get; set; } = 1f;
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         /// <summary>From a play until Stop or, when not looping, until the clip has run.</summary>
