@@ -28,7 +28,7 @@ public class GameOverTrigger : MonoBehaviour
         // The two-second wait keeps a button that is already held from skipping the summary at
         // once.
         yield return new WaitForSeconds(2f);
-        yield return new WaitUntil(() => Keyboard.current.anyKey.isPressed || Gamepad.current != null && Gamepad.current.buttonSouth.isPressed);
+        yield return new WaitUntil(() => Keyboard.current != null && Keyboard.current.anyKey.isPressed || Gamepad.current != null && Gamepad.current.buttonSouth.isPressed);
         // Time scale is global and survives scene loads, so it is reset before returning to scene
         // 0.
         Time.timeScale = 1f;

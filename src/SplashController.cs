@@ -29,11 +29,11 @@ public class SplashController : MonoBehaviour
         // Each screen waits two seconds before accepting input, so a held key cannot skip both
         // screens.
         yield return new WaitForSeconds(2f);
-        yield return new WaitUntil(() => Keyboard.current.anyKey.isPressed || Gamepad.current != null && Gamepad.current.buttonSouth.isPressed);
+        yield return new WaitUntil(() => Keyboard.current != null && Keyboard.current.anyKey.isPressed || Gamepad.current != null && Gamepad.current.buttonSouth.isPressed);
         splashView.SetActive(false);
         controlsView.SetActive(true);
         yield return new WaitForSeconds(2f);
-        yield return new WaitUntil(() => Keyboard.current.anyKey.isPressed || Gamepad.current != null && Gamepad.current.buttonSouth.isPressed);
+        yield return new WaitUntil(() => Keyboard.current != null && Keyboard.current.anyKey.isPressed || Gamepad.current != null && Gamepad.current.buttonSouth.isPressed);
         SceneManager.LoadScene(1);
     }
 }

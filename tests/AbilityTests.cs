@@ -136,12 +136,17 @@ namespace JalmeTro.Tests
             var apex = At;
             Host.Hold("D 0.5");
             var hovering = At;
+            var loop = Play.Player.GetComponentsInChildren<AudioSource>().Last();
+            var looping = loop.isPlaying;
+            Play.Player.EnableRagdoll(true);
+            Play.Player.EnableRagdoll(false);
             Host.Hold("- 1.8");
 
             Assert.True(apex.y > 2f);
             Assert.Equal(apex.y, hovering.y, 3);
             Assert.True(hovering.x > apex.x + 1f);
             Assert.True(At.y < hovering.y - 0.5f);
+            Assert.True(looping && !loop.isPlaying);
         }
 
         [Fact]

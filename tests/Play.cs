@@ -24,7 +24,6 @@ namespace JalmeTro.Tests
             Host.Hold(wait);
         }
 
-        /// <summary>Lets the given seconds run with no key held, giving the highest the player got.</summary>
         public static float HighestWithin(float seconds)
         {
             var highest = Player.transform.position.y;
@@ -39,7 +38,6 @@ namespace JalmeTro.Tests
         public static string State => new[] { "Idle", "Walk", "JumpStart", "JumpEnd", "ChargingJump", "ChargeAttack" }
             .FirstOrDefault(s => Animator.StringToHash(s) == Player.animator.GetCurrentAnimatorStateInfo(0).shortNameHash);
 
-        /// <summary>The clips the kept SfxManager's sources are playing now.</summary>
         public static string[] Playing => Singleton<SfxManager>.Instance.GetComponentsInChildren<AudioSource>()
             .Where(s => s.isPlaying).Select(s => s.clip.name).ToArray();
 

@@ -73,11 +73,15 @@ namespace JalmeTro.Tests
             var first = manager.PlayMenuSFX("Coin");
             var tooSoon = manager.PlayAudioWithWait("Jump");
             Host.Hold(0.08f);
+            var grouped = manager.PlayAudioEventWithWait(manager.GetAudioEvent("Jump"), manager.musicMixerGroup);
+            Host.Hold(0.08f);
+            manager.GetComponentsInChildren<AudioSource>()[3].loop = true;
             var after = manager.PlayAudioClipWithWait(AudioClip.Create("Click", 441, 1, 44100, false));
 
             Assert.NotNull(first);
             Assert.Null(tooSoon);
-            Assert.NotNull(after);
+            Assert.Same(manager.musicMixerGroup, grouped.outputAudioMixerGroup);
+            Assert.False(after.loop);
         }
 
         [Fact]

@@ -28,8 +28,8 @@ namespace JalmeTro.Model
 		public override void Deactivate(Character character)
 		{
 			Destroy(_loopAudioSource);
-			_loopAudioSource = null;
 			base.Deactivate(character);
+			_loopAudioSource = null;
 		}
 
 		public override void Reset()
@@ -38,6 +38,7 @@ namespace JalmeTro.Model
 			_hovering = false;
 			_startTime = 0f;
 			_turnSmoothVelocity = 0.0f;
+			_loopAudioSource.Stop();
 		}
 		
 		public override void UpdateAbility(ref Vector3 movement, ref CharacterAnimation anim)

@@ -277,6 +277,7 @@ public class SfxManager : Singleton<SfxManager>
 		{
 			AudioSource audio = this.GetAudioSource();
 			audio.clip = clip;
+			audio.loop = false;
 			audio.pitch = 1.0f;
 			audio.outputAudioMixerGroup = _activeMixerGroup;
 
@@ -294,10 +295,7 @@ public class SfxManager : Singleton<SfxManager>
 		if (Time.time - lastSoundTime > WAIT_BETWEEN_SOUNDS)
 		{
 			AudioSource audio = this.GetAudioSource();
-			if(audio.isPlaying)
-			{
-				audio.outputAudioMixerGroup = mixerGroup ? mixerGroup : _activeMixerGroup;
-			}
+			audio.outputAudioMixerGroup = mixerGroup ? mixerGroup : _activeMixerGroup;
 			audio.loop = false;
 			clip.Play(audio);
 			lastSoundTime = Time.time;
