@@ -108,7 +108,7 @@ public class BootsAbility : Ability
         _chargingJump = false;
         _jumpStartTime = 0f;
         _jumped = false;
-        _jumpDirection = Vector2.zero;
+        _jumpDirection = Vector3.zero;
     }
 
     public override void UpdateAbility(ref Vector3 move, ref CharacterAnimation anim)
@@ -182,7 +182,7 @@ public class BootsAbility : Ability
         {
             move = _jumpDirection;
         }
-        else if (_character.Grounded & lastJumped)
+        else if (_character.Grounded && lastJumped)
         {
             _jumped = false;
         }

@@ -165,8 +165,7 @@ namespace JalmeTro
 
         public void OnJump(InputAction.CallbackContext context)
         {
-            var button = context.ReadValueAsButton();
-            InputActionJump = button;
+            InputActionJump = context.ReadValueAsButton();
         }
 
         private bool AnimationCanMove()
@@ -174,7 +173,7 @@ namespace JalmeTro
             var enableWalk = Time.time > _timeToEnableWalk;
             // Walking waits out the 0.3 s landing delay and is blocked while JumpMiddle plays on
             // layer 0.
-            return enableWalk && animator.GetCurrentAnimatorStateInfo((0)).shortNameHash != Animator.StringToHash("JumpMiddle");
+            return enableWalk && animator.GetCurrentAnimatorStateInfo(0).shortNameHash != Animator.StringToHash("JumpMiddle");
         }
 
         private void SetAnimation(CharacterAnimation anim)

@@ -35,13 +35,13 @@ namespace JalmeTro.Model
 					{
 						var rayLength = 2f;
 						// Probes 2 units along -movement, against the Drillable layer only.
-						if (Physics.Raycast(_character.transform.position, -movement, out var hit, rayLength, LayerMask.GetMask(new[] {"Drillable"})))
+						if (Physics.Raycast(_character.transform.position, -movement, out var hit, rayLength, LayerMask.GetMask("Drillable")))
 						{
 							_drilledCollider = hit.collider;
 							anim = CharacterAnimation.Drilling;
 							_state = State.MiniWait;
 							_drillMoveSpeed = -movement;
-							_pieceInstances[0].gameObject.SetActive(true);
+							_pieceInstances[0].SetActive(true);
 							// Timeline: a 0.2 s wait, then 0.8 s of animation, then the collider
 							// is destroyed and the character drills for 1 s.
 							_timeToChange = Time.time + 0.2f;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace JalmeTro.Model
 {
-	[CreateAssetMenuAttribute(menuName = "Ability/Hover")]
+	[CreateAssetMenu(menuName = "Ability/Hover")]
 	public class HoverAbility : Ability
 	{
 		[SerializeField] public Sfx startUseSfx;

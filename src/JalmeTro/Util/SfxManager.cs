@@ -126,7 +126,7 @@ public class SfxManager : Singleton<SfxManager>
 		this.OutputAudioMixerGroup = sfxMixerGroup;
 		
 		// Pool size is the sum of the buffer sizes, e.g. pools of 4 and 6 give 10 sources.
-		int targetAudioSourceCount = (int)audioPools.Sum((p) => { return p.audioBufferSize; });
+		int targetAudioSourceCount = audioPools.Sum((p) => { return p.audioBufferSize; });
 		while(this._audioSources.Count < targetAudioSourceCount)
 		{
 			AudioSource audio = this.gameObject.AddComponent<AudioSource>();
